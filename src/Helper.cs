@@ -1,6 +1,6 @@
 using InovarMais.Core;
 using RestSharp;
-using RestSharp.Serializers;
+using RestSharp.Serialization.Json;
 using System;
 
 namespace DorriRio

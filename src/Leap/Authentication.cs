@@ -19,7 +19,7 @@ namespace DorriRio.Leap
             if (response.ErrorException != null)
                 doc += "exception: " + response.ErrorException.ToJson() + "\r\n";
 
-            if (response.ErrorMessage != "")
+            if (!string.IsNullOrEmpty(response.ErrorMessage))
                 doc += "error message: " + response.ErrorMessage + "\r\n";
 
             doc += "status: " + response.Content + " " + response.StatusDescription;
