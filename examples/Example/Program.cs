@@ -21,6 +21,7 @@ namespace Example
 
             var staff = args[0] == "staff";
             var session = Guid.NewGuid().ToString("N");
+            Func<string> sessionLogin = () => staff ? Auther.GetStaffLoginFor(session) : Auther.GetStudentLoginFor(session);
 
             Console.WriteLine("OauthActive: " + Auther.OauthActive());
             MakeHostRows();
@@ -30,7 +31,7 @@ namespace Example
 
             var (state, code) = SignIn(url, args[1]);
             Console.WriteLine("login (session, state, code): " + (staff ? Auther.GetStaffLoginFor(session, state, code) : Auther.GetStudentLoginFor(session, state, code)));
-            Console.WriteLine("login (session): " + (staff ? Auther.GetStaffLoginFor(session) : Auther.GetStudentLoginFor(session)));
+            Console.WriteLine("login (session): " + sessionLogin());
 
             (state, code) = SignIn(Auther.GetAuthUrl(session), args[1]);
             var tokens = Auther.GetTokens(code);
@@ -39,7 +40,7 @@ namespace Example
             Console.WriteLine("Me: " + Auther.Me(tokens.access_token));
 
             Console.WriteLine("Logout: " + Auther.Logout(session));
-            Console.WriteLine("login (session) after logout: " + (staff ? Auther.GetStaffLoginFor(session) : Auther.GetStudentLoginFor(session)));
+            Console.WriteLine("login (session) after logout: " + sessionLogin());
 
             return 0;
         }

@@ -115,7 +115,7 @@ namespace Leap
         {
             if (query["response_type"] != "code" || string.IsNullOrEmpty(query["login"]) || string.IsNullOrEmpty(query["redirect_uri"]))
             {
-                Json(response, 400, new Dictionary<string, object> { { "error", "invalid_request" } });
+                Error(response, 400, "invalid_request");
                 return;
             }
 
@@ -133,7 +133,7 @@ namespace Leap
             if (!(grantType == "authorization_code" && Take(codes, form["code"], out grant))
                 && !(grantType == "refresh_token" && Take(refreshTokens, form["refresh_token"], out grant)))
             {
-                Json(response, 400, new Dictionary<string, object> { { "error", "invalid_grant" } });
+                Error(response, 400, "invalid_grant");
                 return;
             }
 
@@ -158,7 +158,7 @@ namespace Leap
 
             if (grant == null)
             {
-                Json(response, 400, new Dictionary<string, object> { { "error", "invalid_token" } });
+                Error(response, 400, "invalid_token");
                 return;
             }
 
@@ -180,7 +180,7 @@ namespace Leap
             var grant = authorization.StartsWith("Bearer ") ? Live(authorization.Substring(7)) : null;
 
             if (grant == null)
-                Json(response, 401, new Dictionary<string, object> { { "error", "unauthorized" } });
+                Error(response, 401, "unauthorized");
             else
                 Json(response, 200, new Dictionary<string, object> { { "uid", grant.Account } });
         }
@@ -205,6 +205,11 @@ namespace Leap
         private static string NewToken()
         {
             return Guid.NewGuid().ToString("N");
+        }
+
+        private static void Error(HttpListenerResponse response, int status, string error)
+        {
+            Json(response, status, new Dictionary<string, object> { { "error", error } });
         }
 
         private static void Json(HttpListenerResponse response, int status, Dictionary<string, object> body)
