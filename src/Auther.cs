@@ -72,11 +72,11 @@ namespace DorriRio
 
             var oauthInfo = Authorization.GetTokenInfo(tokens.access_token);
 
-            if (string.IsNullOrWhiteSpace(oauthInfo.sub)) //try refresh
+            if (string.IsNullOrWhiteSpace(oauthInfo?.sub)) //try refresh
             {
                 tokens = Authorization.RefreshTokens(tokens.refresh_token);
 
-                if (string.IsNullOrWhiteSpace(tokens.access_token))
+                if (string.IsNullOrWhiteSpace(tokens?.access_token))
                 {
                     OauthRepository.ClearSession(session);
                     return "";
@@ -85,7 +85,7 @@ namespace DorriRio
                 oauthInfo = Authorization.GetTokenInfo(tokens.access_token);
             }
 
-            var docente_login_from_sub = OauthRepository.StaffLoginFromOauthId(oauthInfo.sub);
+            var docente_login_from_sub = OauthRepository.StaffLoginFromOauthId(oauthInfo?.sub);
 
             if (docente_login != docente_login_from_sub)
                 return "";
@@ -102,9 +102,9 @@ namespace DorriRio
                 return "";
 
             var authCodes = Authorization.GetTokens(code);
-            var oauthInfo = Authorization.GetTokenInfo(authCodes.access_token);
+            var oauthInfo = Authorization.GetTokenInfo(authCodes?.access_token);
 
-            var staffLogin = OauthRepository.StaffLoginFromOauthId(oauthInfo.sub);
+            var staffLogin = OauthRepository.StaffLoginFromOauthId(oauthInfo?.sub);
 
             if (!string.IsNullOrWhiteSpace(staffLogin))
                 OauthRepository.SetTokensToSession(session, authCodes, oauthInfo);
@@ -127,11 +127,11 @@ namespace DorriRio
 
             var oauthInfo = Authorization.GetTokenInfo(tokens.access_token);
 
-            if (string.IsNullOrWhiteSpace(oauthInfo.sub)) //try refresh
+            if (string.IsNullOrWhiteSpace(oauthInfo?.sub)) //try refresh
             {
                 tokens = Authorization.RefreshTokens(tokens.refresh_token);
 
-                if (string.IsNullOrWhiteSpace(tokens.access_token))
+                if (string.IsNullOrWhiteSpace(tokens?.access_token))
                 {
                     OauthRepository.ClearSession(session);
                     return "";
@@ -140,7 +140,7 @@ namespace DorriRio
                 oauthInfo = Authorization.GetTokenInfo(tokens.access_token);
             }
 
-            var studentLoginFromSub = OauthRepository.StudentLoginFromOauthId(oauthInfo.sub);
+            var studentLoginFromSub = OauthRepository.StudentLoginFromOauthId(oauthInfo?.sub);
 
             if (studentLogin != studentLoginFromSub)
                 return "";
@@ -157,9 +157,9 @@ namespace DorriRio
                 return "";
 
             var authCodes = Authorization.GetTokens(code);
-            var oauthInfo = Authorization.GetTokenInfo(authCodes.access_token);
+            var oauthInfo = Authorization.GetTokenInfo(authCodes?.access_token);
 
-            var studentLogin = OauthRepository.StudentLoginFromOauthId(oauthInfo.sub);
+            var studentLogin = OauthRepository.StudentLoginFromOauthId(oauthInfo?.sub);
 
             if (!string.IsNullOrWhiteSpace(studentLogin))
                 OauthRepository.SetTokensToSession(session, authCodes, oauthInfo);

@@ -51,26 +51,29 @@ namespace DorriRio
             lock (pendingTokensLock)
             {
                 pendingTokens.RemoveAll(t => t.ExpiresAt < DateTime.Now);
-            }
 
-            return pendingTokens.Exists(t => string.Equals(t.StateToken, stateToken) && string.Equals(t.SessionId, sessionId));
+                return pendingTokens.Exists(t => string.Equals(t.StateToken, stateToken) && string.Equals(t.SessionId, sessionId));
+            }
         }
 
         internal static string DumpPendingTokens()
         {
-            return string.Join(
-                "\r\n",
-                pendingTokens.Select(
-                    t => string.Join(
-                        " | ",
-                        new[] {
-                            t.StateToken,
-                            t.SessionId,
-                            t.ExpiresAt.ToString()
-                        }
+            lock (pendingTokensLock)
+            {
+                return string.Join(
+                    "\r\n",
+                    pendingTokens.Select(
+                        t => string.Join(
+                            " | ",
+                            new[] {
+                                t.StateToken,
+                                t.SessionId,
+                                t.ExpiresAt.ToString()
+                            }
+                        )
                     )
-                )
-            );
+                );
+            }
         }
     }
 }

@@ -33,13 +33,15 @@ namespace DorriRio.Leap
             return response.Data;
         }
 
-        internal static void DeleteUserAccount(string accountId)
+        internal static bool DeleteUserAccount(string accountId)
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
             var request = new RestRequest(OAuthConstants.Url.DeleteUserAccount(accountId), Method.DELETE);
             request.AddHeader("Api-Key", OAuthConstants.Inovar.ApiKey);
 
             IRestResponse response = client.Execute(request);
+
+            return response.IsSuccessful;
         }
 
         public static UserAccount GetMe(string accessToken)
@@ -61,6 +63,7 @@ namespace DorriRio.Leap
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
             var request = new RestRequest("user_accounts/me", Method.GET);
+            request.AddHeader("Api-Key", OAuthConstants.Inovar.ApiKey);
             request.AddHeader("Content-Type", "application/json");
 
             IRestResponse<UserAccount> response = client.Execute<UserAccount>(request);

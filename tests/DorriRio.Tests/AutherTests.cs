@@ -1,4 +1,5 @@
 using DorriRio.DAL;
+using DorriRio.Leap;
 using InovarMais.Core;
 using System;
 using System.Data;
@@ -110,6 +111,7 @@ namespace DorriRio.Tests
             Assert.Equal("inovar-testes", info.aud);
             Assert.Equal(Host.StaffAccount, Auther.Me(tokens.access_token).uid);
             Assert.Null(Auther.Me().uid);
+            Assert.False(UserAccounts.DeleteUserAccount(Host.StaffAccount)); // the stand-in serves no deletion: refused
             Assert.True(Auther.OauthActive());
         }
 
