@@ -32,7 +32,7 @@ namespace DorriRio.Leap
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
             var request = new RestRequest("oauth2/token", Method.POST);
-            request.AddHeader("Content-Type", "application/x\u00AD-www-\u00ADform-\u00ADurlencoded");
+            request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddParameter("code", code);
             request.AddParameter("client_id", OAuthConstants.Inovar.ClientId);
             request.AddParameter("client_secret", OAuthConstants.Inovar.ClientSecret);
@@ -48,7 +48,7 @@ namespace DorriRio.Leap
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
             var request = new RestRequest("oauth2/token", Method.POST);
-            request.AddHeader("Content-Type", "application/x\u00AD-www-\u00ADform-\u00ADurlencoded");
+            request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddParameter("client_id", OAuthConstants.Inovar.ClientId);
             request.AddParameter("client_secret", OAuthConstants.Inovar.ClientSecret);
             request.AddParameter("grant_type", "refresh_token");
@@ -63,7 +63,7 @@ namespace DorriRio.Leap
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
             var request = new RestRequest("oauth2/tokeninfo", Method.POST);
-            request.AddHeader("Content-Type", "application/x\u00AD-www-\u00ADform-\u00ADurlencoded");
+            request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddParameter("token", accessToken);
 
             IRestResponse<TokenInfo> response = client.Execute<TokenInfo>(request);

@@ -87,7 +87,7 @@ namespace Leap
         {
             var path = request.Url.AbsolutePath.Substring(new Uri(baseAddress).AbsolutePath.Length);
             var query = Parse(request.Url.Query.TrimStart('?'));
-            var form = Parse(new StreamReader(request.InputStream).ReadToEnd());
+            var form = Parse(request.ContentType == "application/x-www-form-urlencoded" ? new StreamReader(request.InputStream).ReadToEnd() : "");
 
             switch (request.HttpMethod + " " + path)
             {
