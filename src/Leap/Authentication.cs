@@ -9,7 +9,7 @@ namespace DorriRio.Leap
             DAL.OauthRepository.ClearSession(session);
 
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
-            var request = new RestRequest("authentication/logout", Method.POST);
+            var request = new RestRequest(OAuthConstants.Url.Logout, Method.POST);
             request.AddHeader("Content-Type", "application/json");
 
             IRestResponse response = client.Execute(request);

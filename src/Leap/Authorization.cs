@@ -31,7 +31,7 @@ namespace DorriRio.Leap
         internal static AuthorizationCodes GetTokens(string code)
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
-            var request = new RestRequest("oauth2/token", Method.POST);
+            var request = new RestRequest(OAuthConstants.Url.Token, Method.POST);
             request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddParameter("code", code);
             request.AddParameter("client_id", OAuthConstants.Inovar.ClientId);
@@ -47,7 +47,7 @@ namespace DorriRio.Leap
         internal static AuthorizationCodes RefreshTokens(string refreshToken)
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
-            var request = new RestRequest("oauth2/token", Method.POST);
+            var request = new RestRequest(OAuthConstants.Url.Token, Method.POST);
             request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddParameter("client_id", OAuthConstants.Inovar.ClientId);
             request.AddParameter("client_secret", OAuthConstants.Inovar.ClientSecret);
@@ -62,7 +62,7 @@ namespace DorriRio.Leap
         internal static TokenInfo GetTokenInfo(string accessToken)
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
-            var request = new RestRequest("oauth2/tokeninfo", Method.POST);
+            var request = new RestRequest(OAuthConstants.Url.TokenInfo, Method.POST);
             request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddParameter("token", accessToken);
 

@@ -29,7 +29,7 @@ namespace DorriRio.Leap
                 // Scope and redirect address are not URL-encoded, and the scope is always just
                 // "openid".
                 return "{0}oauth2/authorization?client_id={1}&response_type=code&scope={2}&redirect_uri={3}&state={4}"
-                    .FormatWith(BaseUrl, Inovar.ClientId, string.Join(" ", "openid"), RedirectUrl, stateToken);
+                    .FormatWith(BaseUrl, Inovar.ClientId, string.Join(" ", Scope.OpenId), RedirectUrl, stateToken);
             }
 
             internal const string Logout = "authentication/logout";

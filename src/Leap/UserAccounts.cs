@@ -23,7 +23,7 @@ namespace DorriRio.Leap
         internal static UserAccount CreateUserAccount(NewUserAccount account)
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
-            var request = new RestRequest("user_accounts", Method.POST);
+            var request = new RestRequest(OAuthConstants.Url.PostUserAccount, Method.POST);
             request.AddHeader("Api-Key", OAuthConstants.Inovar.ApiKey);
             request.AddHeader("Content-Type", "application/json");
             request.AddJsonBody(account);
@@ -47,7 +47,7 @@ namespace DorriRio.Leap
         public static UserAccount GetMe(string accessToken)
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
-            var request = new RestRequest("user_accounts/me", Method.GET);
+            var request = new RestRequest(OAuthConstants.Url.GetMe, Method.GET);
             request.AddHeader("Authorization", "Bearer " + accessToken);
             request.AddHeader("Content-Type", "application/json");
 
@@ -62,7 +62,7 @@ namespace DorriRio.Leap
         public static UserAccount GetMe()
         {
             var client = new RestClient(OAuthConstants.Url.BaseUrl);
-            var request = new RestRequest("user_accounts/me", Method.GET);
+            var request = new RestRequest(OAuthConstants.Url.GetMe, Method.GET);
             request.AddHeader("Api-Key", OAuthConstants.Inovar.ApiKey);
             request.AddHeader("Content-Type", "application/json");
 
